@@ -45,7 +45,7 @@ namespace CYMEVEL.IO.FileSystem {
 
       //Pathes longer than 255 chars require UNC Pathes
       hnd = Win32FileAPI.FindFirstFile(fileName, out findData);
-      if(hnd != IntPtr.Zero) {
+      if(hnd != new IntPtr(-1)) {
         bool fail;
 
         do {

@@ -1,0 +1,31 @@
+using System;
+using System.Collections.Generic;
+
+namespace CYMEVEL.IO.FileSystem
+{
+    /// <summary>
+    /// Extensions such as ".log", separated by ';' or ','. "*" includes every file.
+    /// </summary>
+    public class FileExtensionFilter
+    {
+        private readonly HashSet<string> extensions = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+
+        public static FileExtensionFilter FromList(string extCollection)
+        {
+            var filter = new FileExtensionFilter();
+            foreach (string ext in extCollection.Split(';', ','))
+            {
+                filter.extensions.Add(ext.Trim());
+            }
+            return filter;
+        }
+
+        /// <summary>
+        /// The extension as FileInfo.Extension gives it: with its dot, empty for none.
+        /// </summary>
+        public bool IsExtensionIncluded(string extension)
+        {
+            return extensions.Contains("*") || extensions.Contains(extension);
+        }
+    }
+}
