@@ -59,11 +59,16 @@ static HRESULT QueryInterface(Object *self, const GUID *iid, void **out)
 
 static uint32_t AddRef(Object *self) { return ++self->refs; }
 
+static void free_strings(uint16_t **strings)
+{
+    for (int i = 0; i < STRING_COUNT; i++) free(strings[i]);
+}
+
 static uint32_t Release(Object *self)
 {
     int refs = --self->refs;
     if (refs == 0) {
-        for (int i = 0; i < STRING_COUNT; i++) free(self->strings[i]);
+        free_strings(self->strings);
         free(self);
     }
     return refs;
@@ -161,9 +166,9 @@ static HRESULT ShellLink_Load(void *p, const uint16_t *fileName, uint32_t mode)
     uint16_t *strings[STRING_COUNT] = { NULL };
     for (int i = 0; i < STRING_COUNT; i++) {
         if (!(flags & stringFlags[i])) continue;
-        size_t count = pos + 2 <= size ? read_le(data + pos, 2) : (size_t)-1;
-        if (count == (size_t)-1 || pos + 2 + count * unit > size) {
-            for (int j = 0; j < i; j++) free(strings[j]);
+        size_t count = pos + 2 <= size ? read_le(data + pos, 2) : 0;
+        if (pos + 2 + count * unit > size) {
+            free_strings(strings);
             return E_FAIL;
         }
         pos += 2;
@@ -171,10 +176,8 @@ static HRESULT ShellLink_Load(void *p, const uint16_t *fileName, uint32_t mode)
         for (size_t c = 0; c < count; c++, pos += unit) strings[i][c] = (uint16_t)read_le(data + pos, unit);
         strings[i][count] = 0;
     }
-    for (int i = 0; i < STRING_COUNT; i++) {
-        free(self->strings[i]);
-        self->strings[i] = strings[i];
-    }
+    free_strings(self->strings);
+    memcpy(self->strings, strings, sizeof(strings));
     return S_OK;
 }
 
