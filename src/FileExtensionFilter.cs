@@ -13,9 +13,11 @@ namespace CYMEVEL.IO.FileSystem
         public static FileExtensionFilter FromList(string extCollection)
         {
             var filter = new FileExtensionFilter();
-            foreach (string ext in extCollection.Split(';', ','))
+            foreach (string entry in extCollection.Split(';', ','))
             {
-                filter.extensions.Add(ext.Trim());
+                string ext = entry.Trim();
+                // An empty entry, as after a trailing separator, names no extension.
+                if (ext.Length > 0) filter.extensions.Add(ext);
             }
             return filter;
         }

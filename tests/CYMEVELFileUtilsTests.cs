@@ -18,7 +18,7 @@ namespace CYMEVEL.IO.FileSystem.Tests
         public void CountFiles_CountsEveryFileOrTheListedExtensions()
         {
             Assert.Equal(5, CYMEVELFileUtils.CountFiles(Dir));
-            Assert.Equal(3, CYMEVELFileUtils.CountFiles(Dir, ".log; .TMP"));
+            Assert.Equal(3, CYMEVELFileUtils.CountFiles(Dir, ".log; .TMP;"));
         }
 
         [Fact]
