@@ -50,8 +50,8 @@ namespace CYMEVEL.IO.FileSystem
         }
 
         /// <summary>
-        /// Without overwrite, throws if the file exists. File.OpenWrite does not truncate, so a
-        /// shorter write leaves the old tail in place.
+        /// Without overwrite, throws if the file exists. With overwrite, an existing file is
+        /// truncated first.
         /// </summary>
         public override Stream OpenWrite(string fileName, bool overwrite = false)
         {
@@ -59,7 +59,7 @@ namespace CYMEVEL.IO.FileSystem
             {
                 if (File.Exists(fileName)) throw new Exception("File " + fileName + " already exists");
             }
-            return File.OpenWrite(fileName);
+            return File.Open(fileName, FileMode.Create, FileAccess.Write);
         }
     }
 }

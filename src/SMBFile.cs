@@ -40,9 +40,7 @@ namespace CYMEVEL.IO.FileSystem
                 var info = (FileDirectoryInformation)finfo;
                 if (!string.IsNullOrEmpty(info.FileName))
 					simpleFileInfo.Name = info.FileName;
-                // Copied as returned, without the local-time conversion used for
-                // FileBasicInformation.
-                simpleFileInfo.LastWriteTime = info.LastWriteTime;
+                simpleFileInfo.LastWriteTime = info.LastWriteTime.ToLocalTime();
                 simpleFileInfo.Length = info.EndOfFile;
                 if (info.FileAttributes.HasFlag(SMBLibrary.FileAttributes.Directory))
                     simpleFileInfo.IsDirectory = true;
@@ -71,9 +69,9 @@ namespace CYMEVEL.IO.FileSystem
 
             if (nameInfo != null)
             {
-                // Drops folder and extension, e.g. "\docs\report.txt" becomes "report".
+                // Drops the folder, e.g. "\docs\report.txt" becomes "report.txt".
                 if (!string.IsNullOrEmpty(nameInfo.FileName))
-                    simpleFileInfo.Name = Path.GetFileNameWithoutExtension(nameInfo.FileName);
+                    simpleFileInfo.Name = Path.GetFileName(nameInfo.FileName);
             }
 
 			return simpleFileInfo;

@@ -28,8 +28,9 @@ namespace CYMEVEL.IO.FileSystem
             // at run time.
             dynamic shellCOMObject = Activator.CreateInstance(Type.GetTypeFromCLSID(CLSID_Shell));
             var folder = shellCOMObject.NameSpace(pathOnly);
-            var file = folder.ParseName(filenameOnly);
-            // ParseName yields null when the folder holds no item of that name.
+            // NameSpace yields null for a missing or empty folder path, and ParseName yields null
+            // when the folder holds no item of that name.
+            var file = folder?.ParseName(filenameOnly);
             if (file != null)
             {
                 var link = file.GetLink;
@@ -188,18 +189,25 @@ namespace CYMEVEL.IO.FileSystem
                 {
                     string file = uri.LocalPath;
                     var link = new ShellLink() as IShellLink;
-                    if (!String.IsNullOrEmpty(description))
-                        link.SetDescription(description);
-                    link.SetPath(file);
-                    if (!String.IsNullOrEmpty(workingDir))
-                        link.SetWorkingDirectory(workingDir);
-                    if (!String.IsNullOrEmpty(arguments))
-                        link.SetArguments(arguments);
-                    var linkfile = link as IPersistFile;
-                    linkfile.Save(lnkFile, false);
-                    linkfile.SaveCompleted(lnkFile);
-                    // The link is saved and released before the byte patch below reopens the file.
-                    Marshal.ReleaseComObject(link);
+                    try
+                    {
+                        if (!String.IsNullOrEmpty(description))
+                            link.SetDescription(description);
+                        link.SetPath(file);
+                        if (!String.IsNullOrEmpty(workingDir))
+                            link.SetWorkingDirectory(workingDir);
+                        if (!String.IsNullOrEmpty(arguments))
+                            link.SetArguments(arguments);
+                        var linkfile = link as IPersistFile;
+                        linkfile.Save(lnkFile, false);
+                        linkfile.SaveCompleted(lnkFile);
+                    }
+                    finally
+                    {
+                        // The link is released, also when Save fails, before the byte patch below
+                        // reopens the file.
+                        Marshal.ReleaseComObject(link);
+                    }
 
                     //true if the application will need to be elevated, false if not
                     if (File.Exists(file) & runAsAdmin)
@@ -220,12 +228,18 @@ namespace CYMEVEL.IO.FileSystem
                     var linkfile = link as IPersistFile;
                     var link2 = link as IUniformResourceLocator;
 
-                    int hr = 0;
-                    hr = link2.SetURL(urlOrPath, 2u);
-                    //Make it so      
-                    linkfile.Save(lnkFile,true);
-                    linkfile.SaveCompleted(lnkFile);
-                    Marshal.ReleaseComObject(link);
+                    try
+                    {
+                        int hr = 0;
+                        hr = link2.SetURL(urlOrPath, 2u);
+                        //Make it so      
+                        linkfile.Save(lnkFile,true);
+                        linkfile.SaveCompleted(lnkFile);
+                    }
+                    finally
+                    {
+                        Marshal.ReleaseComObject(link);
+                    }
                 }
             }
             catch (Exception ex)

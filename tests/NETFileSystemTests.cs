@@ -19,7 +19,7 @@ namespace CYMEVEL.IO.FileSystem.Tests
         }
 
         [Fact]
-        public void OpenWrite_ThenOpenRead_GivesTheBytesBack_AndWillNotOverwrite()
+        public void OpenWrite_ThenOpenRead_GivesTheBytesBack_AndOverwritesOnlyWhenAsked()
         {
             using (var fs = new NETFileSystem())
             {
@@ -34,6 +34,9 @@ namespace CYMEVEL.IO.FileSystem.Tests
                     Assert.Equal(new byte[] { 1, 2, 3, 0 }, read);
                 }
                 Assert.Throws<Exception>(() => fs.OpenWrite(file));
+
+                using (Stream s = fs.OpenWrite(file, true)) s.Write(new byte[] { 9 }, 0, 1);
+                Assert.Equal(new byte[] { 9 }, File.ReadAllBytes(file));
             }
         }
     }

@@ -19,7 +19,7 @@ namespace CYMEVEL.IO.FileSystem.Tests
 
             SMBFile file = SMBFile.FromFileInfo(info, "ignored");
 
-            Assert.Equal("report", file.Name);
+            Assert.Equal("report.txt", file.Name);
             Assert.Equal(1234, file.Length);
             Assert.Equal(WriteTime.ToLocalTime(), file.LastWriteTime);
             Assert.True(file.IsDirectory);
@@ -33,7 +33,8 @@ namespace CYMEVEL.IO.FileSystem.Tests
             SMBFile file = SMBFile.FromFileInfo(info);
 
             Assert.Equal("data.bin", file.Name);
-            Assert.Equal(WriteTime, file.LastWriteTime);
+            Assert.Equal(WriteTime.ToLocalTime(), file.LastWriteTime);
+            Assert.Equal(DateTimeKind.Local, file.LastWriteTime.Kind);
             Assert.Equal(42, file.Length);
             Assert.False(file.IsDirectory);
         }
