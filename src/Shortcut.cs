@@ -58,22 +58,20 @@ namespace CYMEVEL.IO.FileSystem
                 // Create a IShellLink object , pass filename through IPersistFile interface  
                 IPersistFile pflink = (IPersistFile)link;
                 // Pass your link file name to the Load method.
-                if ((int)pflink.Load(shortcutFilename, (uint)StgmConstants.STGM_READ) != 0)
+                if (pflink.Load(shortcutFilename, (uint)StgmConstants.STGM_READ) != 0)
                     throw new Exception("Cannot open link file " + shortcutFilename);
                 // Next we can retrieve the target Path  
-                StringBuilder pathBuilder = new StringBuilder(512);
+                StringBuilder workingDirectoryBuilder = new StringBuilder(512);
                 // Each buffer's capacity is passed as its size limit.
                 StringBuilder argumentsBuilder = new StringBuilder(512);
-                StringBuilder fileNameBuilder = new StringBuilder(512);
-                IntPtr pIntPtr = IntPtr.Zero;
+                StringBuilder targetPathBuilder = new StringBuilder(512);
+                IntPtr findData = IntPtr.Zero;
                 link.GetArguments(argumentsBuilder, argumentsBuilder.Capacity);
-                // pathBuilder receives the working directory and fileNameBuilder receives the
-                // target path.
-                link.GetWorkingDirectory(pathBuilder, pathBuilder.Capacity);
-                link.GetPath(fileNameBuilder, fileNameBuilder.Capacity, out pIntPtr, 0);
-                if (pathBuilder.Length > 0) workingDirectory = pathBuilder.ToString();
+                link.GetWorkingDirectory(workingDirectoryBuilder, workingDirectoryBuilder.Capacity);
+                link.GetPath(targetPathBuilder, targetPathBuilder.Capacity, out findData, 0);
+                if (workingDirectoryBuilder.Length > 0) workingDirectory = workingDirectoryBuilder.ToString();
                 if (argumentsBuilder.Length > 0) arguments = argumentsBuilder.ToString();
-                if (fileNameBuilder.Length > 0) return fileNameBuilder.ToString();
+                if (targetPathBuilder.Length > 0) return targetPathBuilder.ToString();
             }
             finally
             { // Finally release the shell link instance  
