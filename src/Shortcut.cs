@@ -224,12 +224,11 @@ namespace CYMEVEL.IO.FileSystem
                     //File weird complicated way to write a INTERNET SHORTCUT
                     var link = new InternetShortcut();
                     var linkfile = link as IPersistFile;
-                    var link2 = link as IUniformResourceLocator;
+                    var urlLocator = link as IUniformResourceLocator;
 
                     try
                     {
-                        int hr = 0;
-                        hr = link2.SetURL(urlOrPath, 2u);
+                        urlLocator.SetURL(urlOrPath, 2u);
                         //Make it so      
                         linkfile.Save(lnkFile,true);
                         linkfile.SaveCompleted(lnkFile);
