@@ -31,7 +31,7 @@ namespace CYMEVEL.IO.FileSystem
         /// </summary>
         public static long CountFiles(String inputDir, String extCollection = "*")
         {
-            long c = 0;
+            long count = 0;
             DirectoryInfo info = new DirectoryInfo(inputDir);
 
             var includes = FileExtensionFilter.FromList(extCollection);
@@ -40,10 +40,10 @@ namespace CYMEVEL.IO.FileSystem
             {
                 if (includes.IsExtensionIncluded(file.Extension))
                 {
-                    c++;
+                    count++;
                 }
             }
-            return c;
+            return count;
         }
     }
 }

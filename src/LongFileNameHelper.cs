@@ -54,7 +54,7 @@ namespace CYMEVEL.IO.FileSystem
                 {
                     Int32? res = (Int32?)o;
                     if(res.HasValue)
-                        if (((int)res) == 1) isEnabled = true;
+                        if (res == 1) isEnabled = true;
                 }
             }
             return isEnabled;
@@ -92,9 +92,9 @@ namespace CYMEVEL.IO.FileSystem
 
                 IntPtr PEBeginning = pbi.PebBaseAddress;
                 // Only the first four bytes of the PEB are read. The flag byte is the fourth.
-                var marsh = Marshal.PtrToStructure<Native.PEB_Beginning>(PEBeginning);
+                var peb = Marshal.PtrToStructure<Native.PEB_Beginning>(PEBeginning);
 
-                Native.PEBBitField1 bits = marsh.BitField1;
+                Native.PEBBitField1 bits = peb.BitField1;
                 if ((bits & Native.PEBBitField1.IsLongPathAwareProcess) == Native.PEBBitField1.IsLongPathAwareProcess)
                 {
                     // flag is enabled
@@ -133,13 +133,13 @@ namespace CYMEVEL.IO.FileSystem
                 var pbi = Marshal.PtrToStructure<Native.PROCESS_BASIC_INFORMATION>(PBI);
 
                 IntPtr PEBeginning = pbi.PebBaseAddress;
-                var marsh = Marshal.PtrToStructure<Native.PEB_Beginning>(PEBeginning);
+                var peb = Marshal.PtrToStructure<Native.PEB_Beginning>(PEBeginning);
 
-                Native.PEBBitField1 bits = marsh.BitField1;
-                marsh.BitField1 = bits | Native.PEBBitField1.IsLongPathAwareProcess;
+                Native.PEBBitField1 bits = peb.BitField1;
+                peb.BitField1 = bits | Native.PEBBitField1.IsLongPathAwareProcess;
                 // Writes back all four leading bytes unchanged except the set bit. The struct has
                 // no reference fields, so there is nothing to delete first.
-                Marshal.StructureToPtr(marsh, PEBeginning, false);                
+                Marshal.StructureToPtr(peb, PEBeginning, false);                
             }
             Marshal.FreeHGlobal(PBI);
         }
